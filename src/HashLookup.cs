@@ -328,12 +328,12 @@ namespace Fenrirex.PasswordAuditTool
                                 {
                                     var match = Common.GetBestMatch(email, lookups);
                                     // Only distance 0 counts as a match here. The first match
-                                    // records the email, and later matching users do not change
-                                    // the count.
+                                    // records the email as the service gave it, and later
+                                    // matching users do not change the count.
                                     if (match == 0)
                                     {
-                                        if (!results.ContainsKey(email))
-                                            results.Add(email, total_breaches);
+                                        if (!results.ContainsKey(data[0]))
+                                            results.Add(data[0], total_breaches);
                                     }
                                 }
                             }
