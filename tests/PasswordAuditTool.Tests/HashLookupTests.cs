@@ -9,7 +9,7 @@ namespace Fenrirex.PasswordAuditTool.Tests
     {
         private const string EMPTY_PASSWORD_HASH = "31D6CFE0D16AE931B73C59D7E0C089C0";
 
-        private static HashResult Account(string userName, string name, string hash, params string[] emails)
+        internal static HashResult Account(string userName, string name, string hash, params string[] emails)
         {
             return new HashResult { UserName = userName, Name = name, Hash = hash, Emails = new List<string>(emails) };
         }
