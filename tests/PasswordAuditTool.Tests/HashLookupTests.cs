@@ -7,7 +7,7 @@ namespace Fenrirex.PasswordAuditTool.Tests
 {
     public class HashLookupTests
     {
-        private const string EMPTY_PASSWORD_HASH = "31D6CFE0D16AE931B73C59D7E0C089C0";
+        internal const string EMPTY_PASSWORD_HASH = "31D6CFE0D16AE931B73C59D7E0C089C0";
 
         internal static HashResult Account(string userName, string name, string hash, params string[] emails)
         {

@@ -16,7 +16,6 @@ namespace Fenrirex.PasswordAuditTool.Tests
         public const string API_KEY = "test-key";
         public const string H1 = "1111111111111111111111111111111A";
         public const string H2 = "2222222222222222222222222222222B";
-        public const string EMPTY_PASSWORD_HASH = "31D6CFE0D16AE931B73C59D7E0C089C0";
 
         private readonly PasswordPolicyService service;
         private readonly string recordsFile = Path.GetTempFileName();
@@ -67,7 +66,7 @@ namespace Fenrirex.PasswordAuditTool.Tests
         [Fact]
         public void ProcessInputFileCountsBreachesInBatchesAndNeverSendsTheEmptyPasswordHash()
         {
-            var hashes = new[] { ServiceFixture.H1, ServiceFixture.H2, ServiceFixture.EMPTY_PASSWORD_HASH, "33333333333333333333333333333333",
+            var hashes = new[] { ServiceFixture.H1, ServiceFixture.H2, EMPTY_PASSWORD_HASH, "33333333333333333333333333333333",
                 "44444444444444444444444444444444", "55555555555555555555555555555555", "66666666666666666666666666666666" };
             var accounts = hashes.Select(hash => Account("u", "n", hash)).ToList();
             accounts.Add(Account("v", "m", ServiceFixture.H1));
@@ -95,7 +94,7 @@ namespace Fenrirex.PasswordAuditTool.Tests
 
             foreach (var fullMode in new[] { false, true })
             {
-                var hashUsers = Users(Account("jsmith", "John Smith", ServiceFixture.H1), Account("guest", "Guest", ServiceFixture.EMPTY_PASSWORD_HASH));
+                var hashUsers = Users(Account("jsmith", "John Smith", ServiceFixture.H1), Account("guest", "Guest", EMPTY_PASSWORD_HASH));
 
                 var emails = HashLookup.GetBreachedEmails(hashUsers, ServiceFixture.API_KEY, fullMode);
 
