@@ -35,12 +35,12 @@ namespace Fenrirex.PasswordAuditTool
 
             // Groups every input row under its hash, so each distinct password is looked up once.
             // The breach count is then written to all accounts that share it. Hash keys are
-            // case-sensitive here.
+            // upper-cased, as the lookups return them.
             try
             {
                 foreach (var row in input)
                 {
-                    var hash = row.Hash;
+                    var hash = row.Hash.ToUpper();
 
                     if (uniqueHashes.ContainsKey(hash))
                     {
@@ -94,10 +94,8 @@ namespace Fenrirex.PasswordAuditTool
                                 var counts = GetHashesCount(batch, apikey);
                                 foreach (var count in counts)
                                 {
-                                    // Results come back keyed by upper-cased hash. The dictionary
-                                    // lookup succeeds only if the input hashes are already upper
-                                    // case. Otherwise it throws, and the catch below turns that
-                                    // into a HashLookupException.
+                                    // Results come back keyed by upper-cased hash, as the
+                                    // dictionary is keyed.
                                     foreach (var hashResult in uniqueHashes[count.Key])
                                     {
                                         hashResult.HashCount = count.Value;

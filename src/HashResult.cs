@@ -12,7 +12,7 @@ namespace Fenrirex.PasswordAuditTool
         /// <summary> The account's full display name, such as "John Smith". </summary>
         public string Name { get; set; }
 
-        /// <summary> The NT (MD4) password hash as upper-case hex. </summary>
+        /// <summary> The NT (MD4) password hash as hex, in either case. </summary>
         public string Hash { get; set; }
 
         /// <summary> How often the hash was found breached; 0 when it was not found or not looked up. </summary>

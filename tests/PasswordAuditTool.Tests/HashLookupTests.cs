@@ -24,7 +24,7 @@ namespace Fenrirex.PasswordAuditTool.Tests
                 Account("jsmith", "John Smith", "AAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAA"),
                 Account("jdoe", "Jane Doe", "CCCCCCCCCCCCCCCCCCCCCCCCCCCCCCCC"),
                 Account("guest", "Guest", EMPTY_PASSWORD_HASH),
-                Account("asmith", "Anna Smith", "AAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAA"),
+                Account("asmith", "Anna Smith", "aaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaa"),
                 Account("bbrown", "Bob Brown", "BBBBBBBBBBBBBBBBBBBBBBBBBBBBBBBB"),
             };
 

@@ -69,7 +69,8 @@ namespace Fenrirex.PasswordAuditTool.Tests
             var hashes = new[] { ServiceFixture.H1, ServiceFixture.H2, EMPTY_PASSWORD_HASH, "33333333333333333333333333333333",
                 "44444444444444444444444444444444", "55555555555555555555555555555555", "66666666666666666666666666666666" };
             var accounts = hashes.Select(hash => Account("u", "n", hash)).ToList();
-            accounts.Add(Account("v", "m", ServiceFixture.H1));
+            // A lower-case hash is the same hash.
+            accounts.Add(Account("v", "m", ServiceFixture.H1.ToLower()));
 
             var hashUsers = HashLookup.ProcessInputFile(accounts, ServiceFixture.API_KEY, null);
 
