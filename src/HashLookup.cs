@@ -253,7 +253,7 @@ namespace Fenrirex.PasswordAuditTool
                                 if (emails != null && emails.Count > 0) results.Add(hash, emails);
                             }
                         }
-                        catch (Exception e)
+                        catch (Exception e) when (!(e is InvalidApiKeyException))
                         {
                             Common.WriteToLog(String.Format("Unexpected error getting direct matches for hash {0}. Check error.log for details.", hash));
                             Common.WriteExceptionToLog(e);

@@ -84,8 +84,10 @@ namespace Fenrirex.PasswordAuditTool.Tests
             var accounts = new List<HashResult> { Account("u", "n", ServiceFixture.H1) };
 
             var e = Assert.Throws<HashLookupException>(() => HashLookup.ProcessInputFile(accounts, "wrong key", null));
+            var direct = Assert.Throws<HashLookupException>(() => HashLookup.GetDirectMatchEmails(Users(accounts[0]), "wrong key", "corp.example"));
 
             Assert.True(e.HasException<InvalidApiKeyException>());
+            Assert.True(direct.HasException<InvalidApiKeyException>());
         }
 
         [Fact]
