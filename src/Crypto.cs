@@ -15,7 +15,8 @@ namespace Fenrirex.PasswordAuditTool
     {
         /// <summary>
         /// A shape check only: the length must be a multiple of 4 and the string must hold only
-        /// base64 characters with trailing padding. A null argument throws at Trim.
+        /// base64 characters with at most two trailing padding characters. A null argument throws
+        /// at Trim.
         /// </summary>
         public static bool IsBase64String(string base64String)
         {
@@ -23,7 +24,7 @@ namespace Fenrirex.PasswordAuditTool
             // whitespace does not cause a rejection.
             base64String = base64String.Trim();
             return (base64String.Length % 4 == 0) &&
-                   Regex.IsMatch(base64String, @"^[a-zA-Z0-9\+/]*={0,3}$", RegexOptions.None);
+                   Regex.IsMatch(base64String, @"^[a-zA-Z0-9\+/]*={0,2}$", RegexOptions.None);
         }
         /// <summary>
         /// Encrypts the string as UTF-8 text through a StreamWriter and returns the ciphertext as
