@@ -293,9 +293,8 @@ namespace Fenrirex.PasswordAuditTool
                         try
                         {
                             var data = emailRow.Split(':');
-                            // CleanName keeps the domain part, so the whole cleaned address is
-                            // compared with the name variants. The comparison depends on
-                            // Common.GetBestMatch.
+                            // CleanName keeps the domain part. Common.GetBestMatch compares only
+                            // what stands before the '@' with the name variants.
                             var email = CleanName(data[0]);
                             // A row that lacks a ':' or has a count that is not a number throws.
                             // The catch below logs it and skips only that row.
