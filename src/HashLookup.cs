@@ -107,7 +107,7 @@ namespace Fenrirex.PasswordAuditTool
                             {
                                 // The offline database gives presence only, so matched rows get a
                                 // HashCount of 1 and not a real breach count.
-                                var counts = Fenrirex.PasswordAuditTool.HashLookup.GetHashesCountfromOfflineDB(batch, offlineBreachDBPath);
+                                var counts = GetHashesCountfromOfflineDB(batch, offlineBreachDBPath);
                                 foreach (var count in counts)
                                 {
                                     foreach (var hashResult in uniqueHashes[count.Key])
@@ -560,7 +560,7 @@ namespace Fenrirex.PasswordAuditTool
 
             // The database is opened only when at least one hash is present, because an empty
             // batch returns first.
-            var database = new OfflineBreachDatabase(offlineDBpath, OfflineBreachDatabase.OfflineDbType.Full); ;
+            var database = new OfflineBreachDatabase(offlineDBpath, OfflineBreachDatabase.OfflineDbType.Full);
             foreach (var hash in upper_hashes)
             {
                 if (database.HashExists(hash))
