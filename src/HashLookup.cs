@@ -623,7 +623,6 @@ namespace Fenrirex.PasswordAuditTool
             // lookups. The rest of the hash goes to the service as the container argument. A hash
             // shorter than the prefix length throws.
             var partialHash = hash.Substring(0, partialHashCount);
-            var upper_hash = hash.ToUpper();
             var container = hash.Substring(partialHashCount);
 
             var response = Common.GetHttpResponseAsList("https://passwordpolicyservice.example/api/policy/md4/emails/partial/" + partialHash, apikey, container);
@@ -647,7 +646,6 @@ namespace Fenrirex.PasswordAuditTool
         /// <returns>A list of resulting matched domains</returns>
         private static List<string> GetDirectMatches(string hash, string apikey, List<string> domains)
         {
-            var upper_hash = hash.ToUpper();
             // Always uses a 6-character prefix, whatever the full-mode setting is. The domain list
             // is posted as one comma-joined "domains" form field.
             var partialHash = hash.Substring(0, 6);
