@@ -524,7 +524,7 @@ namespace Fenrirex.PasswordAuditTool
             var upper_hash = hash.ToUpper();
             // Only the first 6 upper-case characters are sent. The full hash is compared locally
             // against the returned "HASH:count" entries. A hash shorter than 6 characters throws.
-            var partialHash = upper_hash.Substring(0, 6);
+            var partialHash = upper_hash.Substring(0, HASH_PARTIAL_LENGTH);
 
             var response = Common.GetHttpResponse("https://passwordpolicyservice.example/api/policy/md4/match/" + partialHash, apikey);
 
@@ -579,7 +579,7 @@ namespace Fenrirex.PasswordAuditTool
             var upper_hashes = hashes.Select(hash => hash.ToUpper());
             // For example, five hashes become "AAAAAA,BBBBBB,..." in one request path. Entries are
             // matched back by full-hash prefix.
-            var partial_hashes = upper_hashes.Select(hash => hash.Substring(0, 6));
+            var partial_hashes = upper_hashes.Select(hash => hash.Substring(0, HASH_PARTIAL_LENGTH));
             var matches = new Dictionary<string, int>();
 
             var response = Common.GetHttpResponse("https://passwordpolicyservice.example/api/policy/md4/match/" + String.Join(",", partial_hashes), apikey);
@@ -648,8 +648,8 @@ namespace Fenrirex.PasswordAuditTool
         {
             // Always uses a 6-character prefix, whatever the full-mode setting is. The domain list
             // is posted as one comma-joined "domains" form field.
-            var partialHash = hash.Substring(0, 6);
-            var container = hash.Substring(6);
+            var partialHash = hash.Substring(0, HASH_PARTIAL_LENGTH);
+            var container = hash.Substring(HASH_PARTIAL_LENGTH);
 
             var parameter = new KeyValuePair<string, string>("domains", String.Join(",", domains));
             var collection = new List<KeyValuePair<string, string>>() { parameter };
