@@ -83,7 +83,7 @@ namespace Fenrirex.PasswordAuditTool
                         }
                         // i counts skipped hashes too, so the progress and the last-item test
                         // below still work out.
-                        progressBar.Report((double)i / (double)total);
+                        progressBar.Report((double)i / total);
 
                         // Issue up to 5 hashes per API call to try and prevent exceeding API key limits.
                         if (batch.Count == HASH_BATCH_AMOUNT || i == uniqueHashes.Keys.Count - 1)
@@ -165,7 +165,7 @@ namespace Fenrirex.PasswordAuditTool
                         // for the group.
                         HashResult result = hashUsers[hash][0];
 
-                        progressBar.Report((double)i / (double)total);
+                        progressBar.Report((double)i / total);
                         // Hashes breached more than 10000 times are skipped. Such common passwords
                         // would yield long, unidentifying email lists.
                         if (result.HashCount > 0 && result.HashCount <= MAX_HASH_BREACHES)
@@ -226,7 +226,7 @@ namespace Fenrirex.PasswordAuditTool
                     {
                         HashResult result = hashUsers[hash][0];
 
-                        progressBar.Report((double)i / (double)total);
+                        progressBar.Report((double)i / total);
 
                         try
                         {
@@ -288,7 +288,7 @@ namespace Fenrirex.PasswordAuditTool
                     int total = domainRows.Count;
                     foreach (var emailRow in domainRows)
                     {
-                        progressBar.Report((double)i / (double)total);
+                        progressBar.Report((double)i / total);
 
                         try
                         {
@@ -392,7 +392,7 @@ namespace Fenrirex.PasswordAuditTool
                         {
                             foreach (var row in rows)
                             {
-                                progressBar.Report((double)count / (double)total);
+                                progressBar.Report((double)count / total);
                                 // Every row under a breached hash gets a fresh, possibly empty
                                 // list. Rows of unbreached hashes keep whatever FuzzyEmails they
                                 // already had.
