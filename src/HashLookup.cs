@@ -706,34 +706,34 @@ namespace Fenrirex.PasswordAuditTool
             // Empty pieces from repeated separators are dropped before the variants are built.
             var splits = names.Split(seperator).Where(s => !String.IsNullOrEmpty(s));
 
-            // Create SplitA
-            string[] splitA = splits.Select(split => split.Substring(0, 1)).ToArray();
-            string[] splitB = splits.Select(split => CleanName(split)).ToArray();
+            // The first letter of each word, and each word cleaned.
+            string[] initials = splits.Select(split => split.Substring(0, 1)).ToArray();
+            string[] cleanedWords = splits.Select(split => CleanName(split)).ToArray();
 
             // The joined form is always added, even if a word cleans down to an empty string.
-            lookups.Add(String.Join("", splitB));
+            lookups.Add(String.Join("", cleanedWords));
 
             // One word yields only its cleaned form, and two words also add "johns" and "jsmith"
             // but no initials-only form. Three words add johnas, jasmith, jasmith and johnasmith,
             // and then the initials "jas". Four or more words give only the joined form and the
             // initials.
-            if (splitB.Length == 1) return;
-            if (splitB.Length == 2)
+            if (cleanedWords.Length == 1) return;
+            if (cleanedWords.Length == 2)
             {
-                lookups.Add(splitB[0] + splitA[1]);
-                lookups.Add(splitA[0] + splitB[1]);
+                lookups.Add(cleanedWords[0] + initials[1]);
+                lookups.Add(initials[0] + cleanedWords[1]);
                 return;
             }
 
-            if (splitB.Length == 3)
+            if (cleanedWords.Length == 3)
             {
-                lookups.Add(splitB[0] + splitA[1] + splitA[2]);
-                lookups.Add(splitA[0] + splitB[1] + splitB[2]);
-                lookups.Add(splitA[0] + splitA[1] + splitB[2]);
-                lookups.Add(splitB[0] + splitA[1] + splitB[2]);
+                lookups.Add(cleanedWords[0] + initials[1] + initials[2]);
+                lookups.Add(initials[0] + cleanedWords[1] + cleanedWords[2]);
+                lookups.Add(initials[0] + initials[1] + cleanedWords[2]);
+                lookups.Add(cleanedWords[0] + initials[1] + cleanedWords[2]);
             }
 
-            lookups.Add(String.Join("", splitA));
+            lookups.Add(String.Join("", initials));
         }
     }
 }
