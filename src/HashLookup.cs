@@ -714,7 +714,7 @@ namespace Fenrirex.PasswordAuditTool
             lookups.Add(String.Join("", cleanedWords));
 
             // One word yields only its cleaned form, and two words also add "johns" and "jsmith"
-            // but no initials-only form. Three words add johnas, jasmith, jasmith and johnasmith,
+            // but no initials-only form. Three words add johnas, jadamsmith, jasmith and johnasmith,
             // and then the initials "jas". Four or more words give only the joined form and the
             // initials.
             if (cleanedWords.Length == 1) return;
